@@ -259,7 +259,7 @@ namespace CSVConnector
                         String[] columnsAsArray = column.Split(',').ToArray();
                         int ind_of_id = -1;
                         int ind_of_callnum = -1;
-                        logThis.Info("CSVConnector : first line, csvColumnString = " + column, null);
+                        logThis.Info("CSVConnector : first line, csvColumnString = " + column, new object[0]);
                         int x = 0;
                         foreach (String c in columnsAsArray)
                         {
@@ -289,7 +289,7 @@ namespace CSVConnector
                             // Apostrophes are removed from the whole line before splitting, so no
                             // value keeps one.
                             column = RemoveProblemChars(column);
-                            logThis.Info("CSVConnector : next line,  csvColumnString = " + column, null);
+                            logThis.Info("CSVConnector : next line,  csvColumnString = " + column, new object[0]);
                             String[] objArray = column.Split(',').ToArray();
                             List<String> objList = objArray.ToList();
                             if (ind_of_id >= 0)   //Repair objList to insert & copy CallID into ID list field for populating each cell
@@ -309,7 +309,7 @@ namespace CSVConnector
                                 // the table has something to dial.
                                 if (String.IsNullOrEmpty(strippedNumber))
                                 {
-                                    logThis.Info("CSVRConnector :                                      callNumber field has no digits!  Cannot dial this number; skipping line!", null);
+                                    logThis.Info("CSVRConnector :                                      callNumber field has no digits!  Cannot dial this number; skipping line!", new object[0]);
                                 }
                                 else
                                 {
@@ -324,7 +324,7 @@ namespace CSVConnector
                                     // for having no digits do not count.
                                     if (testCall)
                                     {
-                                        logThis.Info("CSVRConnector : testCall, so returning now ", null);
+                                        logThis.Info("CSVRConnector : testCall, so returning now ", new object[0]);
                                         break;
                                     }
                                 }
@@ -333,7 +333,7 @@ namespace CSVConnector
                             {
                                 // Without a matching phone column no row is ever added, but the
                                 // empty table is still projected below.
-                                logThis.Info("CSVRConnector : callNumberIndex not found!  Cannot add any rows.", null);
+                                logThis.Info("CSVRConnector : callNumberIndex not found!  Cannot add any rows.", new object[0]);
                             }
                         }
 

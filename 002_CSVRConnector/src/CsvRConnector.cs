@@ -148,7 +148,7 @@ namespace CSVRConnector
 						string csvColumnString = reader.ReadLine();
 						
 						columnNames = csvColumnString.Split(new char[] { ',' }).ToList();
-						logThis.Info("CSVRConnector : GetConnectorColumns = " + columnNames, new object[] {});
+						logThis.Info("CSVRConnector : GetConnectorColumns = " + string.Join(",", columnNames), new object[] {});
 					}
 				}
 				catch(Exception e)
