@@ -267,7 +267,7 @@ namespace CSVConnector
                             {
                                 tDataTable.Columns.Add("CallID");
                                 tDataTable.Columns.Add(c);
-                                ind_of_id = x;   //save column index where ID exists
+                                ind_of_id = ind_of_callnum >= 0 ? x - 1 : x;   //save column index where ID exists, before the CallNumber copy is inserted
                                 x++;
                             }
                             else if (c.Equals(connector.ConnectorProperties.Single(p => p.Name.Equals("PhoneNumber")).Value))
