@@ -36,6 +36,12 @@ namespace Example
                 return 0;
             }
 
+            if (args.Length > 1 && args[0] == "log")
+            {
+                Log(args[1], args.Skip(2).ToArray<object>());
+                return 0;
+            }
+
             CompositionContainer container = new CompositionContainer(new DirectoryCatalog(AppDomain.CurrentDomain.BaseDirectory));
             List<ConnectorPlugin> plugins = container.GetExportedValues<ConnectorPlugin>().OrderBy(p => p.GetApplicationID()).ToList();
 
@@ -53,6 +59,26 @@ namespace Example
             }
             Run(plugin, args.Skip(1));
             return 0;
+        }
+
+        /// <summary>
+        /// Writes the format with its arguments at each severity, an Error with an exception, and
+        /// Enter and Exit in each of their forms, to the log that App.config names.
+        /// </summary>
+        private static void Log(string format, object[] parameters)
+        {
+            VSLogger logThis = new VSLogger();
+            logThis.Critical(format, parameters);
+            logThis.Error(format, parameters);
+            logThis.Error(format, new InvalidOperationException(format));
+            logThis.Warn(format, parameters);
+            logThis.Info(format, parameters);
+            logThis.Verbose(format, parameters);
+            logThis.Enter("Program", "Log");
+            logThis.Enter("Program", "Log", (object)format);
+            logThis.Enter("Program", "Log", parameters);
+            logThis.Exit("Program", "Log");
+            logThis.Exit("Program", "Log", (object)format);
         }
 
         private static void PrintTemplate(ConnectorPlugin plugin)
