@@ -76,7 +76,7 @@ namespace Tests
             Assert.Matches(@"Start General: Entering: Class: CSVConnector Method: GetCallListData\(\) \[[^\]]*CSVConnector\.cs:\d+\]", log);
             Assert.Matches(@"Information General: CSVConnector : first line, csvColumnString = ID,Mobile \[[^\]]*CSVConnector\.cs:\d+\]", log);
             Assert.Matches(@"Information General: CSVConnector : next line,  csvColumnString = 1,555 \[", log);
-            Assert.Matches(@"Information General: CSVRConnector : GetConnectorColumns = ID,Mobile \[[^\]]*CsvRConnector\.cs:\d+\]", log);
+            Assert.Matches(@"Information General: CSVRConnector : GetConnectorColumns = ID,Mobile \[[^\]]*CSVRConnector\.cs:\d+\]", log);
             Assert.Matches(@"Stop General: Exiting: Class: ISConnector Method: GetCallListData\(\) \[[^\]]*ISConnector\.cs:\d+\]", log);
         }
 
