@@ -60,13 +60,13 @@ namespace CSVConnector
             columns.Add("Address");
             columns.Add("FirstName");
             columns.Add("LastName");
-            List<string> x = new List<string>();
+            List<string> phoneNumberChoices = new List<string>();
 
             // This order is the order of the choices offered for the PhoneNumber combo box, and
             // the chosen name is later matched against the CSV header.
-            x.Add("Mobile");
-            x.Add("Work");
-            x.Add("Home");
+            phoneNumberChoices.Add("Mobile");
+            phoneNumberChoices.Add("Work");
+            phoneNumberChoices.Add("Home");
 
             fieldDefinitions.AddRange(new ConnectorFieldDefinition[] { 
                 new ConnectorFieldDefinition 
@@ -84,7 +84,7 @@ namespace CSVConnector
                     FieldType = FieldTypes.ComboBox,
                     LabelText = "Phone Number",
                     Sequence = 1,
-                    Data = x
+                    Data = phoneNumberChoices
                 }
             });
 
@@ -189,7 +189,7 @@ namespace CSVConnector
         {
             logThis.Enter("CSVConnector", "GetConnectorColumns");
 
-            List<string> ccs = new List<string>();
+            List<string> connectorColumns = new List<string>();
 
             List<string> paths = connector.ConnectorProperties.Where
                 (p => p.Name == "Path").Select(p => p.Value).ToList();
@@ -202,16 +202,16 @@ namespace CSVConnector
 
             try
             {
-                using (StreamReader df = new StreamReader(File.OpenRead(paths[0])))
+                using (StreamReader reader = new StreamReader(File.OpenRead(paths[0])))
                 {
                     //Get Columns from CSV
                     string csvColumnNames;
                     // An empty file makes ReadLine return null, and the Split below then throws.
                     // The catch turns this into a null return.
-                    csvColumnNames = df.ReadLine();
+                    csvColumnNames = reader.ReadLine();
                     // The split is on plain commas, so a quoted field that holds a comma becomes
                     // two columns. Names are kept exactly as written, spaces included.
-                    ccs = csvColumnNames.Split(',').ToList();
+                    connectorColumns = csvColumnNames.Split(',').ToList();
                 }
 
             }
@@ -224,7 +224,7 @@ namespace CSVConnector
 
             logThis.Exit("CSVConnector", "GetConnectorColumns");
 
-            return ccs;
+            return connectorColumns;
         }
 
         /// <summary>
@@ -249,48 +249,48 @@ namespace CSVConnector
             {
                 try
                 {
-                    using (StreamReader df = new StreamReader(File.OpenRead(paths[0])))
+                    using (StreamReader reader = new StreamReader(File.OpenRead(paths[0])))
                     {
                         DataTable tDataTable = new DataTable();
-                        String column;
+                        String csvColumnString;
                         // An empty file throws at the Split below, and the catch returns an empty
                         // table.
-                        column = df.ReadLine();
-                        String[] columnsAsArray = column.Split(',').ToArray();
+                        csvColumnString = reader.ReadLine();
+                        String[] columnsAsArray = csvColumnString.Split(',').ToArray();
                         int ind_of_id = -1;
                         int ind_of_callnum = -1;
-                        logThis.Info("CSVConnector : first line, csvColumnString = " + column, new object[0]);
-                        int x = 0;
+                        logThis.Info("CSVConnector : first line, csvColumnString = " + csvColumnString, new object[0]);
+                        int columnIndex = 0;
                         foreach (String c in columnsAsArray)
                         {
                             if (c.Equals("ID"))
                             {
                                 tDataTable.Columns.Add("CallID");
                                 tDataTable.Columns.Add(c);
-                                ind_of_id = ind_of_callnum >= 0 ? x - 1 : x;   //save column index where ID exists, before the CallNumber copy is inserted
-                                x++;
+                                ind_of_id = ind_of_callnum >= 0 ? columnIndex - 1 : columnIndex;   //save column index where ID exists, before the CallNumber copy is inserted
+                                columnIndex++;
                             }
                             else if (c.Equals(connector.ConnectorProperties.Single(p => p.Name.Equals("PhoneNumber")).Value))
                             {
                                 tDataTable.Columns.Add("CallNumber");
                                 tDataTable.Columns.Add(c);
-                                ind_of_callnum = x; //save column where field for dialing exists.
-                                x++;
+                                ind_of_callnum = columnIndex; //save column where field for dialing exists.
+                                columnIndex++;
                             }
                             else
                             {
                                 tDataTable.Columns.Add(c);
                             }
-                            x++;
+                            columnIndex++;
                         }
 
-                        while ((column = df.ReadLine()) != null)
+                        while ((csvColumnString = reader.ReadLine()) != null)
                         {
                             // Apostrophes are removed from the whole line before splitting, so no
                             // value keeps one.
-                            column = RemoveProblemChars(column);
-                            logThis.Info("CSVConnector : next line,  csvColumnString = " + column, new object[0]);
-                            String[] objArray = column.Split(',').ToArray();
+                            csvColumnString = RemoveProblemChars(csvColumnString);
+                            logThis.Info("CSVConnector : next line,  csvColumnString = " + csvColumnString, new object[0]);
+                            String[] objArray = csvColumnString.Split(',').ToArray();
                             List<String> objList = objArray.ToList();
                             if (ind_of_id >= 0)   //Repair objList to insert & copy CallID into ID list field for populating each cell
                             {
