@@ -301,9 +301,7 @@ namespace CSVConnector
                             }
                             if (ind_of_callnum >= 0)   //Repair to strip out all non-digit characters
                             {
-                                String strippedNumber = objList[ind_of_callnum];
-
-                                strippedNumber = RemoveNonDigitChars(objList[ind_of_callnum]);
+                                String strippedNumber = RemoveNonDigitChars(objList[ind_of_callnum]);
 
                                 // A row whose number has no digits is never added, so every row in
                                 // the table has something to dial.
@@ -388,9 +386,7 @@ namespace CSVConnector
         #region Local Methods
         private String RemoveProblemChars(String fieldData)
         {
-            String rData = String.Empty;   //Return value, reformatted fieldData
-
-            rData = fieldData.Replace("'","");
+            String rData = fieldData.Replace("'","");   //Return value, reformatted fieldData
 
             return rData;
         }

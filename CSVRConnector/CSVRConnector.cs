@@ -92,8 +92,7 @@ namespace CSVRConnector
 			Result result = null;
 			List<Error> errorList = new List<Error>();
 			
-			IEnumerable<string> names = connector.ConnectorProperties.Where(p => p.Name == "Path").Select(p => p.Value);
-			List<string> pathList = names.ToList();
+			List<string> pathList = connector.ConnectorProperties.Where(p => p.Name == "Path").Select(p => p.Value).ToList();
 			// Only more than one "Path" property is reported here. With no "Path" at all,
 			// pathList[0] throws inside the try and is reported as DATA_SOURCE_READ_FAIL.
 			if(pathList.Count > 1)
@@ -132,8 +131,7 @@ namespace CSVRConnector
 			List<string> columnNames = new List<string>();
 			List<Error> errorList = new List<Error>();
 			
-			IEnumerable<string> names = connector.ConnectorProperties.Where(p => p.Name == "Path").Select(p => p.Value);
-			List<string> pathList = names.ToList();
+			List<string> pathList = connector.ConnectorProperties.Where(p => p.Name == "Path").Select(p => p.Value).ToList();
 			if(pathList.Count > 1)
 			{
 				// Duplicate paths return null before the Exit log entry is written.
@@ -169,8 +167,7 @@ namespace CSVRConnector
 			
 			DataTable callList = new DataTable();
 			
-			IEnumerable<string> names = connector.ConnectorProperties.Where(p => p.Name == "Path").Select(p => p.Value);
-			List<string> pathList = names.ToList();
+			List<string> pathList = connector.ConnectorProperties.Where(p => p.Name == "Path").Select(p => p.Value).ToList();
 			// With zero or duplicate paths the method returns an empty table rather than an error.
 			if(pathList.Count == 1)
 			{
@@ -238,11 +235,10 @@ namespace CSVRConnector
 							}
 							if(callNumberColumn >= 0)
 							{ // validate CallNumber contains at least one digit
-								var callNumber = fields[callNumberColumn];
 								// The digits are only used to decide whether to skip the line. The
 								// stored CallNumber keeps its original characters, such as dashes
 								// or spaces.
-								callNumber = RemoveNonDigitChars(fields[callNumberColumn]);
+								var callNumber = RemoveNonDigitChars(fields[callNumberColumn]);
 								if(String.IsNullOrEmpty(callNumber))
 								{ // if no valid digits, skip this line
 									logThis.Info("CSVRConnector :                                      callNumber field has no digits!  Cannot dial this number; skipping line!", new object[] {});
@@ -320,8 +316,7 @@ namespace CSVRConnector
 		
 		private string RemoveProblemChars(string fieldData)
 		{
-			string newData = string.Empty;
-			newData = fieldData.Replace("'", "");
+			string newData = fieldData.Replace("'", "");
 			return newData;
 		}
 		

@@ -214,8 +214,6 @@ namespace ISConnector
                             csvColumnString = RemoveProblemChars(csvColumnString);
                             logThis.Info("ISConnector : next line,  csvColumnString = " + csvColumnString);
                             csvRowData = csvColumnString.Split(',').ToArray();
-                            List<String> newRow = csvRowData.ToList();
-                            csvRowData = newRow.ToArray();
                             // Rows.Add throws if a line has more fields than the header has
                             // columns. That one failure lands in the catch and clears every row
                             // already loaded.
@@ -278,8 +276,7 @@ namespace ISConnector
 
         String RemoveProblemChars(String fieldData)
         {
-            string results = string.Empty;
-            results = fieldData.Replace("'", "");
+            string results = fieldData.Replace("'", "");
             return results;
         }
 
